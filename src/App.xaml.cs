@@ -40,7 +40,7 @@ namespace CalibrationUtilityTool
                 splashThread.SetApartmentState(ApartmentState.STA);
                 splashThread.Start();
 
-                JalmenexLogging.ReconfigLoggers(Config.Config.Default.LoggingPath);
+                JalmenexLogging.ReconfigLoggers(Config.Default.LoggingPath);
                 JalmenexLogging.LogInfoMessage(GetType(), "OnStartup", "CALIBRATIONTOOL STARTING", "CALIBRATIONTOOL STARTING");
                 Dispatcher.UnhandledException += OnDispatcherUnhandledException;
                 base.OnStartup(e);
@@ -53,7 +53,7 @@ namespace CalibrationUtilityTool
             catch (Exception exception)
             {
                 MessageBox.Show($"{exception.Source} \n {exception.StackTrace} \n {exception.InnerException} \n {exception.Message}",
-                                Resources.ApplicationUnknownError, 
+                                Localization.Properties.Resources.ApplicationUnknownError, 
                                 MessageBoxButton.OK, 
                                 MessageBoxImage.Exclamation);
                 this.Shutdown(1);
@@ -78,7 +78,7 @@ namespace CalibrationUtilityTool
         private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             MessageBox.Show($"{e.Exception.Source} \n {e.Exception.StackTrace} \n {e.Exception.InnerException} \n {e.Exception.Message}",
-                            Resources.ApplicationUnknownError,
+                            Localization.Properties.Resources.ApplicationUnknownError,
                             MessageBoxButton.OK,
                             MessageBoxImage.Exclamation);
             JalmenexLogging.LogErrorException(GetType(), "OnDispatcherUnhandledException", "",

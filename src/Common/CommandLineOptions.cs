@@ -6,7 +6,7 @@ using CommandLine;
 
 namespace CalibrationUtilityTool.Common {
     public class CommandLineOptions {
-        [Option('e', "embedded", DefaultValue = false)]
+        [Option('e', "embedded", Default = false)]
         public bool IsEmbedded { get; set; }
 
         [Option('p', "password")]

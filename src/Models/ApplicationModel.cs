@@ -22,7 +22,6 @@ using CalibrationUtilityTool.Interaction;
 using CalibrationUtilityTool.Localization.Properties;
 using CalibrationUtilityTool.Services;
 using CommandLine;
-using DevExpress.Xpf.Grid;
 
 namespace CalibrationUtilityTool.Models {
     [Export]

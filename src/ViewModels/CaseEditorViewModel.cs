@@ -245,7 +245,7 @@ namespace CalibrationUtilityTool.ViewModels
 
         public bool Editing
         {
-            get { return this.Mode != CaseEditMode.None; }
+            get { return this.Mode != CaseEditMode.Viewing; }
         }
 
         public bool Creating
@@ -272,7 +272,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// <summary>
         /// Takes the plug-in's configuration and overwrites Dev and Description from the selected
         /// map header, then Name, ProtocolType and Type. It passes the result to the parent's save
-        /// method for the current Mode, and in None mode nothing is sent. Exceptions are logged and
+        /// method for the current Mode, and in Viewing mode nothing is sent. Exceptions are logged and
         /// reported by notification, not rethrown.
         /// </summary>
         private async Task SaveCase()

@@ -1,10 +1,8 @@
-using Calibration.DeviceMap.VirtualDeviceMeasure;
 using CalibrationUtilityTool.Common;
 using CalibrationUtilityTool.CommonObject;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using CalibrationUtilityTool.CommonObject.Type;
-using CalibrationUtilityTool.CommonResources.Models;
 
 namespace CalibrationUtilityTool.ViewModels.CalibrationSelectionViewModels
 {

@@ -9,7 +9,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using System.Windows.Input;
 using DevExpress.Mvvm.POCO;
 using CalibrationUtilityTool.CommonObject.Communication;
-using CalibrationUtilityTool.CommonTools.Language;
 using CalibrationUtilityTool.Models;
 using CalibrationUtilityTool.Config.Logging;
 using CalibrationUtilityTool.Localization.Properties;
@@ -74,7 +73,7 @@ namespace CalibrationUtilityTool.ViewModels.CommunicationViewModels
                 Protocols = Communications.Where(com => com.Channels.Contains(value)).ToList();
                 this.RaisePropertyChanged(vm => vm.SelectedChannel);
 
-                Properties.Settings.Default.LastSelectedProtocol = _selectedChannel.Title;
+                Properties.Settings.Default.LastSelectedChannel = _selectedChannel.Title;
                 Properties.Settings.Default.Save();
             }
         }
@@ -130,7 +129,7 @@ namespace CalibrationUtilityTool.ViewModels.CommunicationViewModels
             {
                 var lastUsed =
                     channelsList.FirstOrDefault(
-                        ch => ch.Title == Properties.Settings.Default.LastSelectedProtocol);
+                        ch => ch.Title == Properties.Settings.Default.LastSelectedChannel);
 
                 if (lastUsed != null)
                 {

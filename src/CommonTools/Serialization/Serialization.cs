@@ -1,0 +1,30 @@
+/*
+ * JSON through .NET's DataContractJsonSerializer. Known types let a property of a base type hold
+ * any of its subclasses (written with a "__type" hint).
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
+namespace CalibrationUtilityTool.CommonTools.Serialization
+{
+    public static class Serialization
+    {
+        public static object DeserializeJson(string json, Type type, IEnumerable<Type> knownTypes = null)
+        {
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
+                return new DataContractJsonSerializer(type, knownTypes).ReadObject(stream);
+        }
+
+        public static string SerializeJson(object value, Type type)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(type).WriteObject(stream, value);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+    }
+}
