@@ -1,0 +1,15 @@
+/*
+ * Code-behind for a user control that only loads its markup and holds no logic of its own.
+ */
+using System.Windows.Controls;
+
+namespace CalibrationUtilityTool.Views
+{
+    public partial class CalibratorView : UserControl
+    {
+        public CalibratorView()
+        {
+            InitializeComponent();
+        }
+    }
+}
