@@ -1,0 +1,7 @@
+// WPF types named in the signatures of the plug-ins' members, for tests under Mono, which has no WPF.
+namespace System.Windows
+{
+    public class UIElement
+    {
+    }
+}
