@@ -32,6 +32,7 @@ namespace CalibrationUtilityTool.Tests
             File.WriteAllText(Path.Combine("Cases", "broken.json"), "not a case");
 
             Assert.Equal(new[] { "Gain", "Other" }, _manager.GetAllCases().Select(c => c.Name).OrderBy(n => n));
+            Assert.Equal(2, _manager.GetAllCases().Select(c => c.Id).Distinct().Count());
             var forSim = _manager.GetCasesForDevice(Sim).Single();
             Assert.Equal(saved.Id, forSim.Id);
             Assert.Equal(TypeScenario.CasTool, forSim.Type);

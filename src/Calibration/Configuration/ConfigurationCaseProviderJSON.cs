@@ -4,7 +4,6 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using CalibrationUtilityTool.CommonTools.Serialization;
 
 namespace Calibration.Configuration
@@ -28,23 +27,13 @@ namespace Calibration.Configuration
 
         public ConfigurationCaseMetadata ReadMetaData(string fileName) => ReadMetaData(File.ReadLines(fileName));
 
-        public ConfigurationCaseMetadata ReadMetaData(IEnumerable<string> block) =>
-            (ConfigurationCaseMetadata)Serialization.DeserializeJson(block.ElementAt(1), typeof(ConfigurationCaseMetadata));
+        public ConfigurationCaseMetadata ReadMetaData(IEnumerable<string> block) => Serialization.ReadBlockLine<ConfigurationCaseMetadata>(block, 1);
 
         public ConfigurationCase ReadConfiguration(string fileName) => ReadConfiguration(File.ReadLines(fileName));
 
-        public ConfigurationCase ReadConfiguration(IEnumerable<string> block) =>
-            (ConfigurationCase)Serialization.DeserializeJson(block.ElementAt(2), typeof(ConfigurationCase));
+        public ConfigurationCase ReadConfiguration(IEnumerable<string> block) => Serialization.ReadBlockLine<ConfigurationCase>(block, 2);
 
-        public void WriteConfiguration(string fileName, ConfigurationCaseMetadata meta, ConfigurationCase data)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
-            File.WriteAllLines(fileName, new[]
-            {
-                CaseId,
-                Serialization.SerializeJson(meta, typeof(ConfigurationCaseMetadata)),
-                Serialization.SerializeJson(data, typeof(ConfigurationCase))
-            });
-        }
+        public void WriteConfiguration(string fileName, ConfigurationCaseMetadata meta, ConfigurationCase data) =>
+            Serialization.WriteBlock(fileName, CaseId, meta, data);
     }
 }

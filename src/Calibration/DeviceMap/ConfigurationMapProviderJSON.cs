@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using CalibrationUtilityTool.CommonTools.Serialization;
 using CalibrationUtilityTool.Config;
 
@@ -47,23 +46,13 @@ namespace Calibration.DeviceMap
     {
         public ConfigurationMapMetadata ReadMetaData(string fileName) => ReadMetaData(File.ReadLines(fileName));
 
-        public ConfigurationMapMetadata ReadMetaData(IEnumerable<string> block) =>
-            (ConfigurationMapMetadata)Serialization.DeserializeJson(block.ElementAt(1), typeof(ConfigurationMapMetadata));
+        public ConfigurationMapMetadata ReadMetaData(IEnumerable<string> block) => Serialization.ReadBlockLine<ConfigurationMapMetadata>(block, 1);
 
         public ConfigurationMap ReadConfiguration(string fileName) => ReadConfiguration(File.ReadLines(fileName));
 
-        public ConfigurationMap ReadConfiguration(IEnumerable<string> block) =>
-            (ConfigurationMap)Serialization.DeserializeJson(block.ElementAt(2), typeof(ConfigurationMap));
+        public ConfigurationMap ReadConfiguration(IEnumerable<string> block) => Serialization.ReadBlockLine<ConfigurationMap>(block, 2);
 
-        public void SaveConfiguration(string fileName, ConfigurationMapMetadata meta, ConfigurationMap map)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
-            File.WriteAllLines(fileName, new[]
-            {
-                Default.CalibConfig.MapId,
-                Serialization.SerializeJson(meta, typeof(ConfigurationMapMetadata)),
-                Serialization.SerializeJson(map, typeof(ConfigurationMap))
-            });
-        }
+        public void SaveConfiguration(string fileName, ConfigurationMapMetadata meta, ConfigurationMap map) =>
+            Serialization.WriteBlock(fileName, Default.CalibConfig.MapId, meta, map);
     }
 }

@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Calibration.DeviceMatching.Models;
 using CalibrationUtilityTool.CommonObject.DeviceMap.DeviceMatch;
 using CalibrationUtilityTool.CommonObject.Type;
@@ -48,6 +47,6 @@ namespace Calibration.DeviceMatching
             (DeviceMatchingConfiguration)Serialization.DeserializeJson(File.ReadAllText(fileName), typeof(DeviceMatchingConfiguration));
 
         public static ContainerProtocolMatching ReadContainerProtocolMatching(IEnumerable<string> block) =>
-            (ContainerProtocolMatching)Serialization.DeserializeJson(block.ElementAt(1), typeof(ContainerProtocolMatching));
+            Serialization.ReadBlockLine<ContainerProtocolMatching>(block, 1);
     }
 }

@@ -1,10 +1,12 @@
 /*
  * JSON through .NET's DataContractJsonSerializer. Known types let a property of a base type hold
- * any of its subclasses (written with a "__type" hint).
+ * any of its subclasses (written with a "__type" hint). A block is a marker line followed by one
+ * JSON value a line, as in a device's data and in the case and map files.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 
@@ -25,6 +27,14 @@ namespace CalibrationUtilityTool.CommonTools.Serialization
                 new DataContractJsonSerializer(type).WriteObject(stream, value);
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
+        }
+
+        public static T ReadBlockLine<T>(IEnumerable<string> block, int index) => (T)DeserializeJson(block.ElementAt(index), typeof(T));
+
+        public static void WriteBlock<TMeta, TData>(string fileName, string marker, TMeta meta, TData data)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
+            File.WriteAllLines(fileName, new[] { marker, SerializeJson(meta, typeof(TMeta)), SerializeJson(data, typeof(TData)) });
         }
     }
 }
