@@ -126,13 +126,11 @@ namespace DevExpress.Mvvm.UI
 
         public int FilterIndex { get; set; } = 1;
 
-        public bool Multiselect { get; set; }
-
         public IEnumerable<IFileInfo> Files { get; private set; } = new IFileInfo[0];
 
         public bool ShowDialog()
         {
-            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, FilterIndex = FilterIndex, Multiselect = Multiselect };
+            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, FilterIndex = FilterIndex };
             if (dialog.ShowDialog() != true)
                 return false;
             FilterIndex = dialog.FilterIndex;
