@@ -1,4 +1,5 @@
 using Calibration.Configuration;
+using CalibrationUtilityTool.CommonObject;
 using CalibrationUtilityTool.CommonObject.CalibrationCases;
 using CalibrationUtilityTool.CommonObject.ConfigurationClasses;
 using CalibrationUtilityTool.CommonObject.Type;
@@ -154,6 +155,7 @@ namespace CalibrationUtilityTool.Services
             var fi = new FileInfo(config.Bundle.ToString());
             var newFileName = Path.Combine(fi.DirectoryName, newName + fi.Extension);
             await fi.RenameAsync(newFileName);
+            FileHeaderIds.Move(config.Bundle.ToString(), newFileName);
         }
 
         public string GetFilePath(string name)

@@ -27,14 +27,13 @@ namespace DevExpress.Mvvm
     public abstract class CommandBase : IDelegateCommand
     {
         private readonly Func<object, bool> _canExecute;
-        private readonly bool _useCommandManager;
         private EventHandler _handlers;
         private EventHandler _requery;
 
-        protected CommandBase(Func<object, bool> canExecute, bool useCommandManager)
+        // Every caller asks for CommandManager, so CanExecuteChanged always follows its requery.
+        protected CommandBase(Func<object, bool> canExecute)
         {
             _canExecute = canExecute;
-            _useCommandManager = useCommandManager;
         }
 
         // Handlers are held here, so CommandManager's weak subscription cannot drop them.
@@ -43,7 +42,7 @@ namespace DevExpress.Mvvm
             add
             {
                 _handlers += value;
-                if (_useCommandManager && _requery == null)
+                if (_requery == null)
                     CommandManager.RequerySuggested += _requery = (s, e) => _handlers?.Invoke(this, e);
             }
             remove { _handlers -= value; }
@@ -53,13 +52,7 @@ namespace DevExpress.Mvvm
 
         public abstract void Execute(object parameter);
 
-        public void RaiseCanExecuteChanged()
-        {
-            if (_useCommandManager)
-                CommandManager.InvalidateRequerySuggested();
-            else
-                _handlers?.Invoke(this, EventArgs.Empty);
-        }
+        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
     }
 
     public class DelegateCommand<T> : CommandBase
@@ -67,7 +60,7 @@ namespace DevExpress.Mvvm
         private readonly Action<T> _execute;
 
         public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null, bool? useCommandManager = null)
-            : base(canExecute == null ? (Func<object, bool>)null : p => canExecute(Convert(p)), useCommandManager ?? true)
+            : base(canExecute == null ? (Func<object, bool>)null : p => canExecute(Convert(p)))
         {
             _execute = execute;
         }
@@ -95,7 +88,7 @@ namespace DevExpress.Mvvm
         private readonly bool _allowMultipleExecution;
 
         public AsyncCommand(Func<Task> execute, Func<bool> canExecute = null, bool allowMultipleExecution = false, bool useCommandManager = true)
-            : base(canExecute == null ? (Func<object, bool>)null : p => canExecute(), useCommandManager)
+            : base(canExecute == null ? (Func<object, bool>)null : p => canExecute())
         {
             _execute = execute;
             _allowMultipleExecution = allowMultipleExecution;
@@ -105,10 +98,15 @@ namespace DevExpress.Mvvm
 
         public override bool CanExecute(object parameter) => (_allowMultipleExecution || !IsExecuting) && base.CanExecute(parameter);
 
-        public override async void Execute(object parameter)
+        // As the library does, a fault stays in the task and does not reach the dispatcher.
+        public override void Execute(object parameter)
         {
-            if (!CanExecute(parameter))
-                return;
+            if (CanExecute(parameter))
+                _ = ExecuteAsync();
+        }
+
+        private async Task ExecuteAsync()
+        {
             IsExecuting = true;
             RaiseCanExecuteChanged();
             try

@@ -20,17 +20,9 @@ namespace DevExpress.Xpf.Ribbon
     {
     }
 
-    // The pages come from ItemsSource and templates; a right click raises RibbonPopupMenuShowing.
+    // The pages come from ItemsSource and templates.
     public class RibbonControl : TabControl
     {
         public event EventHandler<RibbonPopupMenuShowingEventArgs> RibbonPopupMenuShowing;
-
-        protected override void OnContextMenuOpening(ContextMenuEventArgs e)
-        {
-            var args = new RibbonPopupMenuShowingEventArgs();
-            RibbonPopupMenuShowing?.Invoke(this, args);
-            e.Handled = args.Cancel;
-            base.OnContextMenuOpening(e);
-        }
     }
 }

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace DevExpress.Mvvm
 {
@@ -62,10 +61,6 @@ namespace DevExpress.Mvvm
 
     public class UICommand
     {
-        public object Caption { get; set; }
-        public ICommand Command { get; set; }
-        public bool IsDefault { get; set; }
-        public bool IsCancel { get; set; }
     }
 
     public enum NotificationResult { Activated, Dropped, TimedOut, ApplicationHidden }

@@ -50,10 +50,10 @@ namespace DevExpress.Mvvm.POCO
 
         public static void RaisePropertiesChanged<T>(this T viewModel) => PocoCore.Find(viewModel)?.RaiseChanged(string.Empty);
 
-        public static T GetService<T>(this object viewModel, string key = null) where T : class =>
+        public static T GetService<T>(this object viewModel) where T : class =>
             viewModel is ISupportServices owner
-                ? owner.ServiceContainer.GetService<T>(key)
-                : (viewModel as ISupportParentViewModel)?.ParentViewModel?.GetService<T>(key);
+                ? owner.ServiceContainer.GetService<T>()
+                : (viewModel as ISupportParentViewModel)?.ParentViewModel?.GetService<T>();
     }
 
     // Per-instance state of a generated view model; its interface methods forward here.

@@ -20,34 +20,14 @@ namespace DevExpress.Xpf.Core
         {
             if (viewModel is ISupportParentViewModel child && AssociatedObject?.DataContext != viewModel)
                 child.ParentViewModel = AssociatedObject?.DataContext;
-            UICommand result = null;
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            var content = new DockPanel { Children = { buttons, new ContentPresenter { Content = viewModel, ContentTemplate = ViewTemplate } } };
-            DockPanel.SetDock(buttons, Dock.Bottom);
             var window = new Window
             {
-                Title = title, Content = content, DataContext = viewModel, SizeToContent = SizeToContent.WidthAndHeight, ShowInTaskbar = false,
+                Title = title, Content = new ContentPresenter { Content = viewModel, ContentTemplate = ViewTemplate }, DataContext = viewModel,
+                SizeToContent = SizeToContent.WidthAndHeight, ShowInTaskbar = false,
                 Owner = AssociatedObject == null ? null : Window.GetWindow(AssociatedObject), WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
-            foreach (var command in dialogCommands ?? Enumerable.Empty<UICommand>())
-            {
-                var button = new Button
-                {
-                    Content = command.Caption, Command = command.Command, CommandParameter = command,
-                    IsDefault = command.IsDefault, IsCancel = command.IsCancel, Margin = new Thickness(4)
-                };
-                button.Click += (s, e) =>
-                {
-                    result = command;
-                    window.Close();
-                };
-                buttons.Children.Add(button);
-            }
-            var windowService = new CurrentWindowService();
-            Interaction.GetBehaviors(window).Add(windowService);
             window.ShowDialog();
-            Interaction.GetBehaviors(window).Remove(windowService);
-            return result;
+            return null;
         }
     }
 }
@@ -69,8 +49,6 @@ namespace DevExpress.Mvvm.UI
     {
         public DataTemplate CustomNotificationTemplate { get; set; }
 
-        public TimeSpan CustomNotificationDuration { get; set; } = TimeSpan.FromSeconds(6);
-
         public INotification CreateCustomNotification(object viewModel) => new Notification(this, viewModel);
 
         private class Notification : INotification
@@ -88,7 +66,7 @@ namespace DevExpress.Mvvm.UI
             {
                 var result = new TaskCompletionSource<NotificationResult>();
                 var area = SystemParameters.WorkArea;
-                var timer = new DispatcherTimer { Interval = _service.CustomNotificationDuration };
+                var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(6) };
                 var window = new Window
                 {
                     Content = _viewModel, ContentTemplate = _service.CustomNotificationTemplate, WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize,
@@ -126,11 +104,13 @@ namespace DevExpress.Mvvm.UI
 
         public int FilterIndex { get; set; } = 1;
 
+        public bool Multiselect { get; set; }
+
         public IEnumerable<IFileInfo> Files { get; private set; } = new IFileInfo[0];
 
         public bool ShowDialog()
         {
-            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, FilterIndex = FilterIndex };
+            var dialog = new Microsoft.Win32.OpenFileDialog { Title = Title, Filter = Filter, FilterIndex = FilterIndex, Multiselect = Multiselect };
             if (dialog.ShowDialog() != true)
                 return false;
             FilterIndex = dialog.FilterIndex;

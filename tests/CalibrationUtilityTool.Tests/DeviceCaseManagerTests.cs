@@ -67,6 +67,7 @@ namespace CalibrationUtilityTool.Tests
             await _manager.RenameCaseAsync(source, "Renamed");
             Assert.True(File.Exists(Path.Combine("Cases", "Renamed.json")));
             Assert.False(File.Exists(source.Bundle.ToString()));
+            Assert.Equal(source.Id, _manager.GetAllCases().Single(c => c.Bundle.ToString().EndsWith("Renamed.json")).Id);
 
             await _manager.DeleteCaseDataAsync(cases.Single(c => c.Bundle.ToString() != source.Bundle.ToString()));
             Assert.Equal(new[] { "Renamed.json" }, Directory.GetFiles("Cases").Select(Path.GetFileName));

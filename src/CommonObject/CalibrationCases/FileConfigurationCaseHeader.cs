@@ -2,6 +2,7 @@
  * The header of a case as the lists show it. Bundle is the case file's path, or null for the
  * fallback case that has no file. Id is the same for the same file on every listing.
  */
+using System.ComponentModel;
 using Calibration.Configuration.DataTypes;
 
 namespace CalibrationUtilityTool.CommonObject.CalibrationCases
@@ -31,7 +32,7 @@ namespace CalibrationUtilityTool.CommonObject.CalibrationCases
         bool Checked { get; set; }
     }
 
-    public class FileConfigurationCaseHeader : IConfigurationCaseHeader
+    public class FileConfigurationCaseHeader : IConfigurationCaseHeader, INotifyPropertyChanged
     {
         public FileConfigurationCaseHeader(int order, string protocol, string dev, string description, string name, string calibrationEntityName, TypeScenario type)
             : this(name, order, string.Empty, protocol, dev, description, null, calibrationEntityName, type)
@@ -72,6 +73,18 @@ namespace CalibrationUtilityTool.CommonObject.CalibrationCases
 
         public object Bundle { get; }
 
-        public bool Checked { get; set; }
+        public bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                isChecked = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Checked)));
+            }
+        }
+
+        private bool isChecked;
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }

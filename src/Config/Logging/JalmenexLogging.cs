@@ -1,5 +1,6 @@
 /*
- * Writes one line per call to a log file in the folder that ReconfigLoggers names: time, level,
+ * Writes one line per call to a log file in the folder that ReconfigLoggers names (a relative one
+ * lies in the program's folder, whatever the current directory): time, level,
  * type, method, the message parts and the exception, if any. A failed write is dropped so that
  * logging never breaks its caller.
  */
@@ -17,7 +18,7 @@ namespace CalibrationUtilityTool.Config.Logging
         public static void ReconfigLoggers(string path)
         {
             lock (Sync)
-                _path = path;
+                _path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
         }
 
         public static void LogInfoMessage(Type type, string method, string message, string details) =>

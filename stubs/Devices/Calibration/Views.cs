@@ -13,10 +13,17 @@ namespace StandIn.Calibration
             new TextBlock { Text = "Калибровка", FontWeight = FontWeights.Bold },
             Bind(new ListBox { MinHeight = 120 }, ItemsControl.ItemsSourceProperty, nameof(vm.Log)));
 
-        public static ContentControl Coefficients(SimView vm) => Host(vm,
-            Bind(new TextBlock(), TextBlock.TextProperty, nameof(vm.Status)),
-            Bind(new DataGrid { AutoGenerateColumns = true, CanUserAddRows = false, CanUserDeleteRows = false, MinHeight = 120 }, ItemsControl.ItemsSourceProperty, nameof(vm.Items)),
-            Bind(new Button { Content = "Записать в прибор", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 6, 0, 0) }, Button.CommandProperty, nameof(vm.WriteCommand)));
+        public static ContentControl Coefficients(SimView vm)
+        {
+            var grid = new DataGrid { AutoGenerateColumns = true, CanUserAddRows = false, CanUserDeleteRows = false, MinHeight = 120 };
+            var write = new Button { Content = "Записать в прибор", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 6, 0, 0) };
+            // Click runs before the command: commit a value still being typed, so that it is written too.
+            write.Click += (s, e) => grid.CommitEdit(DataGridEditingUnit.Row, true);
+            return Host(vm,
+                Bind(new TextBlock(), TextBlock.TextProperty, nameof(vm.Status)),
+                Bind(grid, ItemsControl.ItemsSourceProperty, nameof(vm.Items)),
+                Bind(write, Button.CommandProperty, nameof(vm.WriteCommand)));
+        }
 
         public static ContentControl CaseTool(SimCaseTool vm) => Host(vm,
             new TextBlock { Text = "Шаги: одна строка \"Имя=Значение\"" },

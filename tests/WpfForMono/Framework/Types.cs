@@ -1,4 +1,4 @@
-// WPF types named in the signatures of the plug-ins' members, for tests under Mono, which has no WPF.
+// WPF types named in the signatures of the plug-ins' members and their closures, for tests under Mono, which has no WPF.
 namespace System.Windows
 {
     public class FrameworkElement
@@ -9,6 +9,10 @@ namespace System.Windows
 namespace System.Windows.Controls
 {
     public class ContentControl
+    {
+    }
+
+    public class DataGrid
     {
     }
 }
