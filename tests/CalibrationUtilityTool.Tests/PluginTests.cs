@@ -1,8 +1,10 @@
 using System.ComponentModel.Composition.Hosting;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using CalibrationUtilityTool.Common;
 using CalibrationUtilityTool.CommonObject;
@@ -120,6 +122,23 @@ namespace CalibrationUtilityTool.Tests
             var mismatch = StartEmbedded("{\"ProtocolName\":\"Profibus\",\"Communication\":{\"__type\":\"TcpCommunicationSettings:#CalibrationUtilityTool.Interaction\",\"IpAddress\":\"127.0.0.1\"}}");
             Assert.Equal(string.Format(Resources.NotificationConfigurationCallParamsMismatchMessage, Brand.Properties.Resources.ConfigureAppNameGenitive), mismatch.Message);
             Assert.Null(_model.Communication);
+        }
+
+        [Fact]
+        public void EmbeddedStartNotifiesInTheLanguageOfTheUICulture()
+        {
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+                Assert.Equal("The call parameter file was not found. Start the calibration from “Configurator”", StartEmbedded(null).Message);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru-RU");
+                Assert.Equal("Не найден файл параметров вызова. Запустите калибровку из программы «Конфигуратор»", StartEmbedded(null).Message);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
         }
     }
 }
