@@ -26,12 +26,14 @@ namespace CalibrationUtilityTool
             try
             {
                 Window splash = null;
+                var splashShown = new ManualResetEventSlim();
                 // The splash gets a separate thread and Dispatcher.Run so it keeps rendering while
                 // composition blocks the UI thread, and WPF windows need an STA thread.
                 Thread splashThread = new Thread(() =>
                                                  {
                                                      splash = new SplashRing();
                                                      splash.Show();
+                                                     splashShown.Set();
                                                      Dispatcher.Run();
                                                  });
                 // As a background thread it cannot keep the process alive if its dispatcher is
@@ -48,6 +50,7 @@ namespace CalibrationUtilityTool
                 // directory, so this must run before Bootstrapper.Run.
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
                 new Bootstrapper().Run();
+                splashShown.Wait();
                 CloseWindowSafe(splash, splashThread);
             }
             catch (Exception exception)

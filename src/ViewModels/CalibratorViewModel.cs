@@ -271,7 +271,7 @@ namespace CalibrationUtilityTool.ViewModels
 				EndCalibration();
 				_currentCalibrationPlg = null;
 				JalmenexLogging.LogErrorException(GetType(), nameof(BeginCalibration), "", ex);
-				_notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCasePluginErrorTitle, string.Format(Resources.NotificationPluginLoadExceptionMessage, CalibrationSelection.CaseItems.First(e => e.Id == CalibrationSelection.CaseSelected).Name ?? ""), false)).ShowAsync();
+				_notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCasePluginErrorTitle, string.Format(Resources.NotificationPluginLoadExceptionMessage, CalibrationSelection.CaseItems.FirstOrDefault(e => e.Id == CalibrationSelection.CaseSelected)?.Name ?? ""), false)).ShowAsync();
 			}
 			finally
 			{

@@ -61,6 +61,11 @@ namespace CalibrationUtilityTool.ViewModels
         /// succeeds, after a failed load and when the map selection is cleared.
         /// </summary>
         private ICalibrationCaseTool _currentEditorPlg;
+        /// <summary>
+        /// Counts the plug-in loads and the cleared selections, so that a load which a later
+        /// selection has overtaken neither sets its tool nor ends LoadingPlugin.
+        /// </summary>
+        private int _pluginLoad;
         private readonly INotificationService _notificationService;
         private readonly IDeviceMapManager _devMapMngr;
         private readonly IDeviceMatchingService _devMatchingService;
@@ -134,12 +139,14 @@ namespace CalibrationUtilityTool.ViewModels
         public virtual string DeviceProtocolSelected { get; set; }
 
         /// <summary>
-        /// Replaces DeviceMaps with the headers of the chosen protocol. It raises IdentityTxt and
+        /// Replaces DeviceMaps with the headers of the chosen protocol and clears the map, whose
+        /// plug-in belongs to the previous protocol. It raises IdentityTxt and
         /// IsSelectedProtocol because both are computed from the protocol.
         /// </summary>
         protected void OnDeviceProtocolSelectedChanged()
         {
             DeviceMaps = new ObservableCollection<IDeviceMapHeader>(_devMapMngr.GetDeviceMappings().Where(h => h.Protocol == DeviceProtocolSelected));
+            DeviceMapSelected = null;
             this.RaisePropertyChanged(e => e.IdentityTxt);
             this.RaisePropertyChanged(e => e.IsSelectedProtocol);
         }
@@ -150,9 +157,9 @@ namespace CalibrationUtilityTool.ViewModels
 
         /// <summary>
         /// Runs before the new value is stored, so DeviceMapSelected still holds the old one. An
-        /// unchanged value skips a reload, null drops the plug-in, and any other id loads the
-        /// plug-in for the matching header. LoadPlugin is not awaited, so the setter returns while
-        /// the load continues.
+        /// unchanged value skips a reload, null drops the plug-in and any load still running, and
+        /// any other id loads the plug-in for the matching header. LoadPlugin is not awaited, so
+        /// the setter returns while the load continues.
         /// </summary>
         protected void OnDeviceMapSelectedChanging(Nullable<Int32> newValue)
         {
@@ -166,7 +173,11 @@ namespace CalibrationUtilityTool.ViewModels
             }
             else
             {
+                this._pluginLoad++;
                 this._currentEditorPlg = null;
+                this.LoadingPlugin = false;
+                this.RaisePropertyChanged(vm => vm.PluginView);
+                this.RaisePropertyChanged(vm => vm.PluginViewModel);
             }
         }
 
@@ -191,18 +202,21 @@ namespace CalibrationUtilityTool.ViewModels
         /// <summary>
         /// Gets the plug-in type name from the matching service, using an entity built from the map
         /// header, then picks the plug-in whose metadata TypeName equals it. LoadingPlugin stays
-        /// true across the asynchronous map-data load and tool creation, and finally resets it even
-        /// on failure.
+        /// true across the asynchronous map-data load and tool creation, and the latest load resets
+        /// it even on failure. A load that a later selection has overtaken is dropped.
         /// </summary>
         private async Task LoadPlugin(IDeviceMapHeader devHeader)
         {
             var typeName = this._devMatchingService.GetCaseToolPluginName(CalibrationEntityHelper.CreateCalibrationEntity(devHeader.Dev, devHeader.Protocol, devHeader.Description));
             var plgModule = this._plgList.FirstOrDefault(e => e.Metadata.TypeName.Equals(typeName));
+            var load = ++this._pluginLoad;
 
             this.LoadingPlugin = true;
             try
             {
                 var typeMappingConfig = await this._devMapMngr.LoadMapDataAsync(devHeader);
+                if (load != this._pluginLoad)
+                    return;
 
                 // Dev is set before CreateCaseTool so that the tool receives the configuration of
                 // the device being loaded.
@@ -216,18 +230,21 @@ namespace CalibrationUtilityTool.ViewModels
                 this.RaisePropertyChanged(vm => vm.PluginView);
                 this.RaisePropertyChanged(vm => vm.PluginViewModel);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (load == this._pluginLoad)
             {
                 // A failure leaves no plug-in, so IsValid becomes false and saving stays disabled.
                 // The error is logged and a notification is shown.
                 this._currentEditorPlg = null;
+                this.RaisePropertyChanged(vm => vm.PluginView);
+                this.RaisePropertyChanged(vm => vm.PluginViewModel);
                 CalibrationUtilityTool.Config.Logging.JalmenexLogging.LogErrorException(this.GetType(), "LoadPlugin", "", ex);
 
                 this._notificationService.CreateCustomNotification(new NotificationViewModel(Localization.Properties.Resources.NotificationCaseLoadErrorTitle, Localization.Properties.Resources.NotificationCaseLoadExceptionMessage)).ShowAsync();
             }
             finally
             {
-                this.LoadingPlugin = false;
+                if (load == this._pluginLoad)
+                    this.LoadingPlugin = false;
             }
         }
 
@@ -240,6 +257,7 @@ namespace CalibrationUtilityTool.ViewModels
         protected void OnModeChanged()
         {
             this.RaisePropertyChanged(e => e.Editing);
+            this.RaisePropertyChanged(e => e.Creating);
             this._currentEditorPlg?.SetEditing(this.Editing);
         }
 
@@ -358,6 +376,10 @@ namespace CalibrationUtilityTool.ViewModels
             {
                 case "CaseName":
                     if (string.IsNullOrEmpty(this.CaseName))
+                        result = Localization.Properties.Resources.ApplicationUnknownError;
+                    break;
+                case "DeviceProtocolSelected":
+                    if (string.IsNullOrEmpty(this.DeviceProtocolSelected))
                         result = Localization.Properties.Resources.ApplicationUnknownError;
                     break;
                 case "DeviceMapSelected":

@@ -77,7 +77,7 @@ namespace CalibrationUtilityTool.ViewModels
 
             CreateFromButton = ViewModelSource.Create(() => new MenuButtonViewModel
             {
-                Command = new DelegateCommand(CreateCaseFrom, () => CaseSelected != null && !UIDisabled && !IsCheckedColumnShow, true),
+                Command = new DelegateCommand(CreateCaseFrom, () => CaseSelected != null && EditorContentControl != null && !UIDisabled && !IsCheckedColumnShow, true),
                 Title = Resources.CaseManagerCreateCaseFromTxt,
                 EnabledTooltip = Resources.CaseManagerCreateCaseFromTooltip,
                 SmallImageBitmap = Icons16Pixel.ScriptAddAs,
@@ -87,7 +87,7 @@ namespace CalibrationUtilityTool.ViewModels
 
             EditButton = ViewModelSource.Create(() => new MenuButtonViewModel
             {
-                Command = new DelegateCommand(EditCase, () => CaseSelected != null && CaseSelected.Type != TypeScenario.Standart && !UIDisabled && !IsCheckedColumnShow, true),
+                Command = new DelegateCommand(EditCase, () => CaseSelected != null && EditorContentControl != null && CaseSelected.Type != TypeScenario.Standart && !UIDisabled && !IsCheckedColumnShow, true),
                 Title = Resources.CaseManagerEditCaseTxt,
                 EnabledTooltip = Resources.CaseManagerEditCaseTooltip,
                 SmallImageBitmap = Icons16Pixel.ScriptEdit,
@@ -158,7 +158,7 @@ namespace CalibrationUtilityTool.ViewModels
                 ExportButton
             };
 
-            RefreshCasesList();
+            RefreshCasesList().ContinueWith(t => JalmenexLogging.LogErrorException(GetType(), nameof(RefreshCasesList), "", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         #endregion
@@ -293,10 +293,14 @@ namespace CalibrationUtilityTool.ViewModels
                 return;
             }
 
+            var caseSelected = CaseSelected;
             ConfigurationCase caseConfig;
             try
             {
-                caseConfig = await _caseMngr.LoadCaseDataAsync(CaseSelected);
+                caseConfig = await _caseMngr.LoadCaseDataAsync(caseSelected);
+                // A case selected while this one loaded has its own load, which alone may fill the editor.
+                if (caseSelected != CaseSelected)
+                    return;
 
                 EditorContentControl = CaseSelected == null ? null : ViewModelSource.Create(() => new CaseEditorViewModel(_devMapMngr, CaseSelected.Name, CaseSelected.Dev, CaseSelected.ProtocolName, _calibrationCasesTool, _communications, _notificationService, _devMatchingService, caseConfig)
                 {
@@ -308,7 +312,10 @@ namespace CalibrationUtilityTool.ViewModels
             {
                 JalmenexLogging.LogErrorException(GetType(), nameof(OnCaseSelectedChanged), "", exception);
 
-                _notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseLoadErrorTitle, string.Format(Resources.NotificationCaseLoadExceptionMessage, CaseSelected.Name))).ShowAsync();
+                if (caseSelected != CaseSelected)
+                    return;
+                EditorContentControl = null;
+                _notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseLoadErrorTitle, string.Format(Resources.NotificationCaseLoadExceptionMessage, caseSelected.Name))).ShowAsync();
             }
 
             this.RaisePropertyChanged(e => e.UIDisabled);
@@ -365,11 +372,10 @@ namespace CalibrationUtilityTool.ViewModels
                 Resources.CaseManagerDeleteCaseTitleMsg, MessageButton.YesNo, MessageIcon.Question, MessageResult.Yes, Icons32Pixel.Help.ToImageSource());
             if (result == MessageResult.Yes)
             {
-                await _caseMngr.DeleteCaseDataAsync(CaseSelected);
-
                 var caseToDelete = CaseSelected;
                 try
                 {
+                    await _caseMngr.DeleteCaseDataAsync(caseToDelete);
                     CaseSelected = null;
                     await RefreshCasesList();
                     _notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseDeleteSuccessTitle, string.Format(Resources.NotificationCaseDeleteSuccessTxt, caseToDelete.Name))).ShowAsync();

@@ -80,7 +80,7 @@ namespace CalibrationUtilityTool.ViewModels
             {
                 if(info.Communication is SerialCommunicationSettings serialSettings)
                 {
-                    if (com.Channels.OfType<SerialPortChannel>().Any(c => c.Title.Contains(serialSettings.Port)))
+                    if (com.Channels.OfType<SerialPortChannel>().Any(c => c.Title == serialSettings.Port))
                     {
                         settings = new SerialPortDeviceCommunicationSettings(serialSettings.Address,
                             serialSettings.BaudRate,

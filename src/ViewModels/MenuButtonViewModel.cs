@@ -55,7 +55,7 @@ namespace CalibrationUtilityTool.ViewModels
 
         protected void CommandOnCanExecuteChanged(object sender, EventArgs eventArgs)
         {
-            Tooltip = Command.CanExecute(null) ? EnabledTooltip : DisabledTooltip;
+            Tooltip = Command.CanExecute(CommandParameter) ? EnabledTooltip : DisabledTooltip;
         }
 
         protected void OnCommandChanging(IDelegateCommand newValue)

@@ -22,7 +22,7 @@ using Xunit;
 
 namespace CalibrationUtilityTool.Tests
 {
-    public class PluginTests : WorkingFolder
+    public partial class PluginTests : WorkingFolder
     {
         // The program's output folder, where the stand-ins are built into its plug-in folders.
         private static readonly string ProgramFolder = Path.GetFullPath(Path.Combine(BinFolder, "..", "..", "..", "..", "..", "src", "bin",

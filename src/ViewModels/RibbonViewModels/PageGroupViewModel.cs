@@ -15,7 +15,13 @@ namespace CalibrationUtilityTool.ViewModels.RibbonViewModels
 
         public ObservableCollection<MenuButtonViewModel> Commands { get; set; }
 
-        public System.Windows.Media.ImageSource Glyph { get; set; }
+        private System.Windows.Media.ImageSource _glyph;
+
+        public System.Windows.Media.ImageSource Glyph
+        {
+            get { return _glyph; }
+            set { _glyph = value; OnGlyphChanged(); }
+        }
 
         protected internal void OnGlyphChanged()
         {

@@ -1,8 +1,13 @@
-// WPF types named in the signatures of the plug-ins' members and their closures, for tests under Mono, which has no WPF.
+// WPF types named by the plug-ins' members and the view models, for tests under Mono, which has no WPF; they do nothing.
 namespace System.Windows
 {
     public class FrameworkElement
     {
+    }
+
+    public class Application
+    {
+        public static Application Current => null;
     }
 }
 
