@@ -5,6 +5,7 @@
  * ConfigureAggregateCatalog, then ConfigureContainer, then CreateShell and InitializeShell.
  */
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -27,17 +28,13 @@ namespace CalibrationUtilityTool
 
             var catalogs = this.AggregateCatalog.Catalogs;
             // Adds this assembly so that the Export on MainWindowView is found by CreateShell.
-            catalogs.Add(new System.ComponentModel.Composition.Hosting.AssemblyCatalog(typeof(Bootstrapper).Assembly));
+            catalogs.Add(new AssemblyCatalog(typeof(Bootstrapper).Assembly));
 
             // Missing folders are filtered out, because a DirectoryCatalog on a path that does not
             // exist throws.
-            System.Collections.Generic.IEnumerable<string> pluginDirectories =
-                GetPluginDirectories().Where(Directory.Exists);
-            foreach (string pluginDirectory in pluginDirectories)
+            foreach (string pluginDirectory in GetPluginDirectories().Where(Directory.Exists))
             {
-                System.ComponentModel.Composition.Hosting.DirectoryCatalog directoryCatalog =
-                    new DirectoryCatalog(pluginDirectory);
-                catalogs.Add(directoryCatalog);
+                catalogs.Add(new DirectoryCatalog(pluginDirectory));
             }
         }
 
@@ -46,9 +43,7 @@ namespace CalibrationUtilityTool
             base.ConfigureContainer();
             // Registers the container as its own export so that MainWindowView's importing
             // constructor can receive the CompositionContainer.
-            System.ComponentModel.Composition.AttributedModelServices.ComposeExportedValue(
-                this.Container,
-                this.Container);
+            this.Container.ComposeExportedValue(this.Container);
         }
 
         protected override void InitializeShell()

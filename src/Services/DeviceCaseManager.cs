@@ -59,10 +59,8 @@ namespace CalibrationUtilityTool.Services
             foreach (var file in files)
             {
                 var fi = new FileInfo(file.Bundle.ToString());
-                string newFileName;
-                string factFileName;
-                newFileName = Path.Combine(destPath, file.Name + Default.CalibrationCaseConfigurationExt);
-                CheckNewFileName(newFileName, out factFileName, 1);
+                string newFileName = Path.Combine(destPath, file.Name + Default.CalibrationCaseConfigurationExt);
+                CheckNewFileName(newFileName, out string factFileName, 1);
                 await fi.CopyAsync(factFileName);
             }
         }
@@ -97,7 +95,7 @@ namespace CalibrationUtilityTool.Services
             {
                 return null;
             }
-            return await Task.Run(() => (ConfigurationCase)_dataProvider.ReadConfiguration(config.Bundle.ToString()));
+            return await Task.Run(() => _dataProvider.ReadConfiguration(config.Bundle.ToString()));
         }
 
         public async Task SaveCaseDataAsync(IConfigurationCaseHeader config, ConfigurationCase data)
@@ -127,7 +125,7 @@ namespace CalibrationUtilityTool.Services
             await Task.Run(() =>
             {
                 List<string> str = dataStr.ToList();
-                for (int i = 0; i < str.Count(); i++)
+                for (int i = 0; i < str.Count; i++)
                 {
                     if (str[i] == "scenario")
                     {

@@ -28,7 +28,7 @@ namespace CalibrationUtilityTool.Services
 
         public async Task<IConfigurationMap> LoadMapDataAsync(IDeviceMapHeader config)
         {
-            return await Task.Run(() => (IConfigurationMap) _dataProvider.ReadConfiguration(config.Bundle.ToString()));
+            return await Task.Run(() => _dataProvider.ReadConfiguration(config.Bundle.ToString()));
         }
 
         public async Task<IEnumerable<KeyValuePair<string, IConfigurationMap>>> SaveMapDataAsync(IEnumerable<string> dataStr)
@@ -42,12 +42,12 @@ namespace CalibrationUtilityTool.Services
                 List<KeyValuePair<string, IConfigurationMap>> fileList = new List<KeyValuePair<string, IConfigurationMap>>();
                 IEnumerable<IDeviceMapHeader> dataOld = GetDeviceMappings();
                 List<string> str = dataStr.ToList();
-                for (int i = 0; i < str.Count(); i++)
+                for (int i = 0; i < str.Count; i++)
                 {
                     if (str[i] == Default.CalibConfig.MapId)
                     {
                         var metar = _dataProvider.ReadMetaData(str.Skip(i).Take(3));
-                        ConfigurationMap meta = (ConfigurationMap)_dataProvider.ReadConfiguration(str.Skip(i).Take(3));
+                        ConfigurationMap meta = _dataProvider.ReadConfiguration(str.Skip(i).Take(3));
                         string fileName = Path.Combine(Default.CalibrationDeviceMapPath, metar.Description + Default.CalibrationDeviceMapExt);
                         if (!IsInsideFolder(Default.CalibrationDeviceMapPath, fileName))
                         {

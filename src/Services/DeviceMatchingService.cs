@@ -47,7 +47,7 @@ namespace CalibrationUtilityTool.Services
         public IEnumerable<IDeviceMatchingPlugin> GetMatchData(IEnumerable<string> data)
         {
             var str = data.ToList();
-            for (int i = 0; i < str.Count(); i++)
+            for (int i = 0; i < str.Count; i++)
             {
                 if (str[i] == Default.CalibConfig.MatchId)
                 {

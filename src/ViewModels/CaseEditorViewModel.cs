@@ -101,19 +101,16 @@ namespace CalibrationUtilityTool.ViewModels
             this.CaseName = caseName;
             this._caseConfig = caseConfig;
 
-            this.DeviceMaps = new System.Collections.ObjectModel.ObservableCollection<IDeviceMapHeader>();
+            this.DeviceMaps = new ObservableCollection<IDeviceMapHeader>();
             // Each entry maps the normalized protocol name to a display text: the normalized name
             // when the title contains Modbus, otherwise the module title. Distinct compares key
             // and text together, so two modules with the same protocol and title give one entry.
             // The same protocol under two different non-Modbus titles gives two entries.
             this.DeviceProtocols =
-                new System.Collections.ObjectModel.ObservableCollection<KeyValuePair<string, string>>(communication
-                                                                                                          .Select(e =>
-                                                                                                                  new KeyValuePair
-                                                                                                                  <string, string
-                                                                                                                  >(CalibrationEntityHelper.NormalizeProtocolName(e.ProtocolName),
-                                                                                                                   e.Title.Contains("Modbus")?CalibrationEntityHelper.NormalizeProtocolName(e.ProtocolName) :e.Title))
-                                                                                                          .Distinct());
+                new ObservableCollection<KeyValuePair<string, string>>(communication
+                    .Select(e => new KeyValuePair<string, string>(CalibrationEntityHelper.NormalizeProtocolName(e.ProtocolName),
+                        e.Title.Contains("Modbus") ? CalibrationEntityHelper.NormalizeProtocolName(e.ProtocolName) : e.Title))
+                    .Distinct());
             // With no match, FirstOrDefault returns a default pair whose Key is null, which leaves
             // no protocol selected.
             this.DeviceProtocolSelected = this.DeviceProtocols.FirstOrDefault(e => (e.Key == protocol)).Key;
@@ -153,7 +150,7 @@ namespace CalibrationUtilityTool.ViewModels
 
         public virtual ObservableCollection<IDeviceMapHeader> DeviceMaps { get; set; }
 
-        public virtual Nullable<int> DeviceMapSelected { get; set; }
+        public virtual int? DeviceMapSelected { get; set; }
 
         /// <summary>
         /// Runs before the new value is stored, so DeviceMapSelected still holds the old one. An
@@ -161,7 +158,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// any other id loads the plug-in for the matching header. LoadPlugin is not awaited, so
         /// the setter returns while the load continues.
         /// </summary>
-        protected void OnDeviceMapSelectedChanging(Nullable<Int32> newValue)
+        protected void OnDeviceMapSelectedChanging(int? newValue)
         {
             if (DeviceMapSelected.Equals(newValue))
                 return;
@@ -237,9 +234,9 @@ namespace CalibrationUtilityTool.ViewModels
                 this._currentEditorPlg = null;
                 this.RaisePropertyChanged(vm => vm.PluginView);
                 this.RaisePropertyChanged(vm => vm.PluginViewModel);
-                CalibrationUtilityTool.Config.Logging.JalmenexLogging.LogErrorException(this.GetType(), "LoadPlugin", "", ex);
+                JalmenexLogging.LogErrorException(this.GetType(), "LoadPlugin", "", ex);
 
-                this._notificationService.CreateCustomNotification(new NotificationViewModel(Localization.Properties.Resources.NotificationCaseLoadErrorTitle, Localization.Properties.Resources.NotificationCaseLoadExceptionMessage)).ShowAsync();
+                this._notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseLoadErrorTitle, Resources.NotificationCaseLoadExceptionMessage)).ShowAsync();
             }
             finally
             {
@@ -321,7 +318,7 @@ namespace CalibrationUtilityTool.ViewModels
             {
                 JalmenexLogging.LogErrorException(this.GetType(), "SaveCase", "", ex);
 
-                this._notificationService.CreateCustomNotification(new NotificationViewModel(Localization.Properties.Resources.NotificationCaseSaveErrorTitle, Localization.Properties.Resources.NotificationCaseSaveExceptionMessage)).ShowAsync();
+                this._notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseSaveErrorTitle, Resources.NotificationCaseSaveExceptionMessage)).ShowAsync();
             }
         }
 
@@ -357,8 +354,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// </summary>
         public virtual bool IsValid {
             get {
-                bool result;
-                    result = ValidatedProperties?.All(property => GetValidationError(property) == null)?? false;
+                bool result = ValidatedProperties?.All(property => GetValidationError(property) == null) ?? false;
 
                 result &= this._currentEditorPlg?.IsValid ?? false;
                 return result;
@@ -376,15 +372,15 @@ namespace CalibrationUtilityTool.ViewModels
             {
                 case "CaseName":
                     if (string.IsNullOrEmpty(this.CaseName))
-                        result = Localization.Properties.Resources.ApplicationUnknownError;
+                        result = Resources.ApplicationUnknownError;
                     break;
                 case "DeviceProtocolSelected":
                     if (string.IsNullOrEmpty(this.DeviceProtocolSelected))
-                        result = Localization.Properties.Resources.ApplicationUnknownError;
+                        result = Resources.ApplicationUnknownError;
                     break;
                 case "DeviceMapSelected":
                     if (!this.DeviceMapSelected.HasValue)
-                        result = Localization.Properties.Resources.ApplicationUnknownError;
+                        result = Resources.ApplicationUnknownError;
                     break;
             }
             return result;

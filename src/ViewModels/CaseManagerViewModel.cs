@@ -308,7 +308,7 @@ namespace CalibrationUtilityTool.ViewModels
                     Mode = CaseEditMode.Viewing
                 });
             }
-            catch (System.Exception exception)
+            catch (Exception exception)
             {
                 JalmenexLogging.LogErrorException(GetType(), nameof(OnCaseSelectedChanged), "", exception);
 
@@ -380,7 +380,7 @@ namespace CalibrationUtilityTool.ViewModels
                     await RefreshCasesList();
                     _notificationService.CreateCustomNotification(new NotificationViewModel(Resources.NotificationCaseDeleteSuccessTitle, string.Format(Resources.NotificationCaseDeleteSuccessTxt, caseToDelete.Name))).ShowAsync();
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     JalmenexLogging.LogErrorException(GetType(), nameof(DeleteCase), "", ex);
 
@@ -408,7 +408,7 @@ namespace CalibrationUtilityTool.ViewModels
 
                     await RefreshCasesList(CaseSelected);
                 }
-                catch (System.Exception exception)
+                catch (Exception exception)
                 {
                     JalmenexLogging.LogErrorException(GetType(), nameof(ImportCase), "", exception);
 
@@ -443,7 +443,7 @@ namespace CalibrationUtilityTool.ViewModels
 
                     CaseItems.ForEach(e => e.Checked = false);
                 }
-                catch (System.Exception exception)
+                catch (Exception exception)
                 {
                     JalmenexLogging.LogErrorException(GetType(), nameof(ExportedCases), "", exception);
 
@@ -517,7 +517,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// Обработчик команды редактирования кейса. Подтверждение
         /// </summary>
         /// <param name="config">Конечная конфигурация</param>
-        public async Task CommandSaveForEdit(Calibration.Configuration.ConfigurationCase config)
+        public async Task CommandSaveForEdit(ConfigurationCase config)
         {
             await _caseMngr.SaveCaseDataAsync(CaseSelected, config);
 
@@ -536,7 +536,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// Обработчик команды создания нового кейса. Подтверждение
         /// </summary>
         /// <param name="config">Конечная конфигурация</param>
-        public async Task CommandSaveForCreate(Calibration.Configuration.ConfigurationCase config)
+        public async Task CommandSaveForCreate(ConfigurationCase config)
         {
             var caseMetadate = new FileConfigurationCaseHeader(config.Name, 0, "", "", config.Dev, config.Description, _caseMngr.GetFilePath(Guid.NewGuid().ToString()),
                 CalibrationEntityHelper.CalibrationEntityToString(CalibrationEntityHelper.CreateCalibrationEntity(config.Dev, config.ProtocolType, config.Description)), TypeScenario.Custom);
@@ -553,7 +553,7 @@ namespace CalibrationUtilityTool.ViewModels
         /// Обработчик команды создания нового кейса на основе. Подтверждение
         /// </summary>
         /// <param name="config">Конечная конфигурация</param>
-        public async Task CommandSaveForCreateFrom(Calibration.Configuration.ConfigurationCase config)
+        public async Task CommandSaveForCreateFrom(ConfigurationCase config)
         {
             var caseMetadate = new FileConfigurationCaseHeader(config.Name, 0, "", "", config.Dev, config.Description,
                                     _caseMngr.GetFilePath(Guid.NewGuid().ToString()), CalibrationEntityHelper.CalibrationEntityToString(CalibrationEntityHelper.CreateCalibrationEntity(config.Dev, config.ProtocolType, config.Description)), TypeScenario.Custom);

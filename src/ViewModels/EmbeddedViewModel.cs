@@ -38,10 +38,10 @@ namespace CalibrationUtilityTool.ViewModels
         {
             try
             {
-                if (File.Exists(CalibrationUtilityTool.Config.Default.AdjustmentToolParameterFilePath))
+                if (File.Exists(Default.AdjustmentToolParameterFilePath))
                 {                  
-                    var paramsInfo = (AdjustmentParametersInfo)Serialization.DeserializeJson(File.ReadAllText(CalibrationUtilityTool.Config.Default.AdjustmentToolParameterFilePath), typeof(AdjustmentParametersInfo), AdjustmentParametersInfo.KnownType);
-                    var coms = communications.ToList().Where(e => e.ProtocolName == paramsInfo.ProtocolName).ToList();
+                    var paramsInfo = (AdjustmentParametersInfo)Serialization.DeserializeJson(File.ReadAllText(Default.AdjustmentToolParameterFilePath), typeof(AdjustmentParametersInfo), AdjustmentParametersInfo.KnownType);
+                    var coms = communications.Where(e => e.ProtocolName == paramsInfo.ProtocolName).ToList();
 
                     if (!coms.Any())
                         throw new ArgumentException("Protocol not found: " + paramsInfo.ProtocolName, "ProtocolName");

@@ -100,7 +100,6 @@ namespace CalibrationUtilityTool.ViewModels
             _embeddedStartVm = new EmbeddedViewModel(this);
             var parser = new Parser();
             var parseResult = parser.ParseArguments<CommandLineOptions>(Environment.GetCommandLineArgs());
-            var isValid = parseResult.Errors.Any();
             _options = parseResult.Value;
             if (_options.IsEmbedded)
             {
@@ -147,7 +146,7 @@ namespace CalibrationUtilityTool.ViewModels
                 EnabledTooltip = string.Format("{0}\n{1}", Resources.CommunicationSetupTxt,
                     Resources.CommunicationSetupTooltip),
                 SmallImageBitmap = Icons16Pixel.Renew,
-                LargeImageBitmap = UIThemes.Icons32Pixel.Renew,
+                LargeImageBitmap = Icons32Pixel.Renew,
                 IsVisible = true,
                 IsEnabled = !_options.IsEmbedded
             });
@@ -446,7 +445,7 @@ namespace CalibrationUtilityTool.ViewModels
                     Mouse.OverrideCursor = Cursors.Wait;
                     Mouse.UpdateCursor();
                 });
-                CommonObject.Device device = null;
+                Device device = null;
                 if (_model.Communication.ProtocolName == "Auto Detection Protocol")
                 {
                     DeviceCommunicationExtension ext = new DeviceCommunicationExtension();
