@@ -46,19 +46,19 @@ namespace CalibrationUtilityTool.Services
                 {
                     if (str[i] == Default.CalibConfig.MapId)
                     {
-                        var metar = _dataProvider.ReadMetaData(str.Skip(i).Take(3));
-                        ConfigurationMap meta = _dataProvider.ReadConfiguration(str.Skip(i).Take(3));
-                        string fileName = Path.Combine(Default.CalibrationDeviceMapPath, metar.Description + Default.CalibrationDeviceMapExt);
+                        var meta = _dataProvider.ReadMetaData(str.Skip(i).Take(3));
+                        ConfigurationMap map = _dataProvider.ReadConfiguration(str.Skip(i).Take(3));
+                        string fileName = Path.Combine(Default.CalibrationDeviceMapPath, meta.Description + Default.CalibrationDeviceMapExt);
                         if (!IsInsideFolder(Default.CalibrationDeviceMapPath, fileName))
                         {
                             continue;
                         }
-                        fileList.Add(new KeyValuePair<string, IConfigurationMap>(metar.Dev, meta));
-                        foreach (IDeviceMapHeader data in dataOld.Where(e => e.Dev == metar.Dev))
+                        fileList.Add(new KeyValuePair<string, IConfigurationMap>(meta.Dev, map));
+                        foreach (IDeviceMapHeader data in dataOld.Where(e => e.Dev == meta.Dev))
                         {
                             DeleteCaseData(data);
                         }
-                        _dataProvider.SaveConfiguration(fileName, metar, meta);
+                        _dataProvider.SaveConfiguration(fileName, meta, map);
                     }
                 }
                 return fileList.Count > 0 ? fileList : null;

@@ -95,7 +95,7 @@ namespace CalibrationUtilityTool.ViewModels
 		}
 
 		/// <summary>
-		/// View-модель выбора калибруемого объекта (может быть <see cref="CalibrationSelectionDeviceViewModel"/> или <see cref="CalibrationSelectionSensor1ViewModel"/>
+		/// View-модель выбора калибруемого объекта (может быть <see cref="DeviceCalibrationSelectionViewModel"/> или <see cref="ContainerCalibrationSelectionViewModel"/>
 		/// </summary>
 		public virtual BaseCalibrationSelectionViewModel CalibrationSelection { get; set; }
 
@@ -351,8 +351,8 @@ namespace CalibrationUtilityTool.ViewModels
 	            var data = await Task.Run(() => File.ReadAllBytes(fn));
 				IDeviceMatchingService devMatching = _device.DeviceCommunication.GetService<IDevMatchingService>();
 				if (devMatching == null || (devMatching as IDevMatchingService)?.Items.Count == 0) devMatching = _devMatchingService;
-				var testPluginBaseTypeName =  devMatching.GetCalibratorPluginBaseName(CalibrationEntityHelper.ToCalibrationEntity(_device).FirstOrDefault());
-                await _calibrationCases.First(e => e.Metadata.TypeName.Equals(testPluginBaseTypeName)).Value.CreateCalibrationUtility(_device)?.WriteAllCalibrationParameter(data);
+				var pluginTypeBaseName =  devMatching.GetCalibratorPluginBaseName(CalibrationEntityHelper.ToCalibrationEntity(_device).FirstOrDefault());
+                await _calibrationCases.First(e => e.Metadata.TypeName.Equals(pluginTypeBaseName)).Value.CreateCalibrationUtility(_device)?.WriteAllCalibrationParameter(data);
 				_notificationService.CreateCustomNotification(new NotificationViewModel(	Resources.NotificationDeviceRestoreCoefficientTitle, Resources.DeviceRestoreCoefficientSuccess, true)).ShowAsync();
 			}
 			catch(FileNotFoundException ex)

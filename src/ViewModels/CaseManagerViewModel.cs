@@ -50,9 +50,9 @@ namespace CalibrationUtilityTool.ViewModels
 
         #region Конструктор
 
-        public CaseManagerViewModel(INotificationService notificationService, ICustomMessageBoxService messageBoxService, IOpenFileDialogService openDialogService, IFolderBrowserDialogService folderDialogService, Device device, ICalibrationCaseManager casetMngr, IEnumerable<Lazy<ICalibrationCaseToolModule, IPluginMetadata>> calibrationCasesTool, IEnumerable<ICommunication> communications, IDeviceMatchingService devMatchingService, IDeviceMapManager devMapMngr)
+        public CaseManagerViewModel(INotificationService notificationService, ICustomMessageBoxService messageBoxService, IOpenFileDialogService openDialogService, IFolderBrowserDialogService folderDialogService, Device device, ICalibrationCaseManager caseMngr, IEnumerable<Lazy<ICalibrationCaseToolModule, IPluginMetadata>> calibrationCasesTool, IEnumerable<ICommunication> communications, IDeviceMatchingService devMatchingService, IDeviceMapManager devMapMngr)
         {
-            _caseMngr = casetMngr ?? throw new ArgumentNullException(nameof(casetMngr));
+            _caseMngr = caseMngr ?? throw new ArgumentNullException(nameof(caseMngr));
             _communications = communications;
             _devMatchingService = devMatchingService;
             _calibrationCasesTool = calibrationCasesTool;

@@ -219,11 +219,11 @@ namespace CalibrationUtilityTool.ViewModels
                 IsVisible = true,
                 IsEnabled = true
             });
-            Func<bool> canCalibrationButton =
+            Func<bool> canEndCalibrationButton =
                 () => (Model.Device?.IsDeviceOnline == true) && (CalibratorViewModel?.EndCalibrationCommand?.CanExecute(null) == true);
             EndCalibrationButton = ViewModelSource.Create(() => new MenuButtonViewModel()
             {
-                Command = new DelegateCommand(EndCalibration, canCalibrationButton),
+                Command = new DelegateCommand(EndCalibration, canEndCalibrationButton),
                 Title = Resources.EndCalibrationTxt,
                 EnabledTooltip = string.Format("{0}\n{1}", Resources.EndCalibrationTxt, Resources.EndCalibrationTooltip),
                 SmallImageBitmap = Icons16Pixel.Stop,

@@ -32,9 +32,9 @@ namespace CalibrationUtilityTool.ViewModels.RibbonViewModels
 
         public void Clear()
         {
-            foreach (var groups in Groups)
+            foreach (var group in Groups)
             {
-                groups.Clear();
+                group.Clear();
             }
 
             Groups.Clear();
